@@ -184,7 +184,7 @@ namespace TemplateProcessing {
 
             // The output is opened with FileMode.Create, which would truncate the template file.
             if (templatepath == documentpath) {
-                throw new ArgumentException("templatepath==documentpath");
+                throw new System.ArgumentException("templatepath==documentpath");
             }
 
             if (po == null) {
