@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Management;
 using System.Net;
@@ -105,7 +106,8 @@ namespace LicenseKeyManagement
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
             string licenseKeyGeneratorRequest =
-                "https://license-key-generator.example/api/products/" +
+                (ConfigurationManager.AppSettings["LicenseKeyGeneratorAddress"] ?? "https://license-key-generator.example") +
+                "/api/products/" +
                 Uri.EscapeDataString(productID) +
                 "/customers/" +
                 Uri.EscapeDataString(customerID) +
