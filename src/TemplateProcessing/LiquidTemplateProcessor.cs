@@ -117,7 +117,7 @@ namespace TemplateProcessing {
             }
 
             if (executeSQLStatement == null) {
-                new ArgumentNullException(nameof(executeSQLStatement));
+                throw new ArgumentNullException(nameof(executeSQLStatement));
             }
 
             if (log.IsInfoEnabled) {
