@@ -127,10 +127,13 @@ namespace TemplateProcessing {
             if (extravariables == null) {
                 extravariables = new Dictionary<VariableName, object>();
             }
+            else {
+                // A copy, so the caller's dictionary stays unchanged and serves further calls.
+                extravariables = new Dictionary<VariableName, object>(extravariables);
+            }
 
             // Dictionary.Add throws ArgumentException if the caller's dictionary already holds one
-            // of these keys. The caller's dictionary is changed here, so passing it to a second
-            // call throws.
+            // of these keys.
             extravariables.Add(VariableName.root_package, rootpackage);
             extravariables.Add(VariableName.models, models);
             extravariables.Add(VariableName.execute_sql_statement, executeSQLStatement);

@@ -114,6 +114,18 @@ namespace Security.Tests {
         }
 
         [Fact]
+        public void ExtraVariablesServeSeveralDocuments() {
+            Dictionary<VariableName, object> extravariables = new Dictionary<VariableName, object> { { VariableName.profile_path, "p" } };
+
+            for (int i = 0; i < 2; i++) {
+                processor.GenerateDocument(Template("{{ profile_path }}|{{ root_package.name }}"), Document, root, new List<EAPackage> { root }, NoQuery, options, extravariables);
+                Assert.Equal("p|Model", File.ReadAllText(Document));
+            }
+
+            Assert.Single(extravariables);
+        }
+
+        [Fact]
         public void EscUsesTheEscapeTable() {
             options.EscapeSequences.Rows.Add("<", "&lt;");
             options.EscapeSequences.Rows.Add("0x09", "\\t");
