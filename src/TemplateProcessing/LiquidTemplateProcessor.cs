@@ -210,11 +210,11 @@ namespace TemplateProcessing {
                 Template.FileSystem = new LocalFileSystem(Path.GetDirectoryName(templatepath));
                 Template.DefaultSyntaxCompatibilityLevel = SyntaxCompatibility.DotLiquid21;
 
-                // Register constructors.
-                foreach (Type constructor in ClassModel.Classes) {
+                // Register model types.
+                foreach (Type modelType in ClassModel.Classes) {
                     // Templates can read only the Description-marked properties of each model
                     // type.
-                    Template.RegisterSafeType(constructor, ClassModel.GetProperties(constructor).Select(t => t.Name).ToArray(), ConvertToDropCompatibleObject);
+                    Template.RegisterSafeType(modelType, ClassModel.GetProperties(modelType).Select(t => t.Name).ToArray(), ConvertToDropCompatibleObject);
                 }
                 Template.RegisterFilter(typeof(LiquidTemplateFilters));
 
