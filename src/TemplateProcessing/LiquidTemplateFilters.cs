@@ -298,9 +298,7 @@ namespace TemplateProcessing {
             }
 
             // Example: the bytes 0x01 0x02 0x03 encode to 'AQID'.
-            string base64String = Convert.ToBase64String(bytesToEncode);
-
-            return base64String;
+            return Convert.ToBase64String(bytesToEncode);
         }
 
 
