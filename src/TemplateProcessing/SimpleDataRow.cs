@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace TemplateProcessing {
     public class SimpleDataRow : Drop {
-        // Attributessss
+        // Attributes
         private readonly static ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         // Properties

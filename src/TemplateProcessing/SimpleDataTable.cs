@@ -11,7 +11,7 @@ namespace TemplateProcessing {
     /// is copied out of the DataTable, so templates never see ADO.NET objects.
     /// </summary>
     public class SimpleDataTable : Drop {
-        // Attributessss
+        // Attributes
         private readonly static ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         // Properties
